@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using System.Linq;
+using DynamicBudgetMod;
+using Example;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Runs the example's commands on a new game and keeps what it prints.</summary>
+public abstract class GameTest : IDisposable
+{
+    protected const string Deduct = "click Deducted their pay for efficency";
+    protected static readonly string KrakenSettings = Path.Combine(Path.GetDirectoryName(typeof(KrakenSurpriseMod.KrakenSurprise).Assembly.Location), "settings.cfg");
+    private readonly StringWriter output = new StringWriter();
+    private GameHost host = new GameHost(Path.Combine(AppContext.BaseDirectory, "GameData"));
+
+    protected GameTest()
+    {
+        File.Delete(KrakenSettings);
+        Console.SetOut(output);
+    }
+
+    public void Dispose()
+    {
+        host.Dispose();
+        File.Delete(KrakenSettings);
+    }
+
+    /// <summary>Starts the game on a GameData folder holding one part, "tank" of cost 1000, and this cfg text.</summary>
+    protected void UseGameData(string cfg)
+    {
+        string folder = Directory.CreateTempSubdirectory().FullName;
+        File.WriteAllText(Path.Combine(folder, "test.cfg"), "PART\n{\nname = tank\ncost = 1000\n}\n" + cfg);
+        host = new GameHost(folder);
+    }
+
+    protected void Run(params string[] lines)
+    {
+        foreach (string line in lines) host.Run(line);
+    }
+
+    protected string Output => output.ToString();
+    protected static BudgetDataCore Core => BudgetDataCore.Instance;
+    protected static float Cost(string part) => PartLoader.LoadedPartsList.Single(p => p.name == part).cost;
+}
