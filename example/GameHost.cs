@@ -14,7 +14,7 @@ namespace Example
     /// </summary>
     public class GameHost : IDisposable
     {
-        public const float FrameSeconds = 0.02f;
+        private const float FrameSeconds = 0.02f;
 
         private static readonly Type[] modTypes = new[] { typeof(DynamicBudgetMod.BudgetDataCore).Assembly, typeof(KrakenSurpriseMod.KrakenSurprise).Assembly }
             .SelectMany(assembly => assembly.GetTypes()).ToArray();
