@@ -70,7 +70,7 @@ namespace Example
 
         private void LoadScene(GameScenes scene)
         {
-            Dispose();
+            UnloadScene();
             HighLogic.LoadedScene = scene;
             FlightGlobals.ActiveVessel = scene == GameScenes.FLIGHT ? NewVessel() : null;
             foreach (Type type in modTypes)
@@ -97,8 +97,11 @@ namespace Example
             if (scene != GameScenes.FLIGHT) GameEvents.onGUIApplicationLauncherReady.Fire();
         }
 
+        /// <summary>The game quits: the scene's objects are destroyed.</summary>
+        public void Dispose() => UnloadScene();
+
         /// <summary>Destroys the scene's objects, keeping the scenario modules' persistent fields.</summary>
-        public void Dispose()
+        private void UnloadScene()
         {
             foreach (MonoBehaviour behaviour in sceneObjects)
             {
