@@ -14,6 +14,7 @@ public abstract class GameTest : IDisposable
     protected static readonly string KrakenSettings = Path.Combine(Path.GetDirectoryName(typeof(KrakenSurpriseMod.KrakenSurprise).Assembly.Location), "settings.cfg");
     private readonly StringWriter output = new StringWriter();
     private GameHost host = new GameHost(Path.Combine(AppContext.BaseDirectory, "GameData"));
+    private string gameDataFolder;
 
     protected GameTest()
     {
@@ -25,14 +26,15 @@ public abstract class GameTest : IDisposable
     {
         host.Dispose();
         File.Delete(KrakenSettings);
+        if (gameDataFolder != null) Directory.Delete(gameDataFolder, true);
     }
 
     /// <summary>Starts the game on a GameData folder holding one part, "tank" of cost 1000, and this cfg text.</summary>
     protected void UseGameData(string cfg)
     {
-        string folder = Directory.CreateTempSubdirectory().FullName;
-        File.WriteAllText(Path.Combine(folder, "test.cfg"), "PART\n{\nname = tank\ncost = 1000\n}\n" + cfg);
-        host = new GameHost(folder);
+        gameDataFolder = Directory.CreateTempSubdirectory().FullName;
+        File.WriteAllText(Path.Combine(gameDataFolder, "test.cfg"), "PART\n{\nname = tank\ncost = 1000\n}\n" + cfg);
+        host = new GameHost(gameDataFolder);
     }
 
     protected void Run(params string[] lines)
