@@ -77,7 +77,7 @@ namespace Example
             {
                 KSPAddon addon = type.GetCustomAttribute<KSPAddon>();
                 KSPScenario scenario = type.GetCustomAttribute<KSPScenario>();
-                if ((addon == null || (int)addon.startup != (int)scene) && (scenario == null || !scenario.tgtScenes.Contains(scene))) continue;
+                if ((addon == null || (addon.startup != KSPAddon.Startup.EveryScene && (int)addon.startup != (int)scene)) && (scenario == null || !scenario.tgtScenes.Contains(scene))) continue;
 
                 var behaviour = (MonoBehaviour)Activator.CreateInstance(type);
                 if (behaviour is ScenarioModule module)

@@ -9,6 +9,7 @@ public class BudgetTests : GameTest
     public void NewGameTakesTheSettingsNodeAndKeepsStatsAcrossScenes()
     {
         UseGameData("BUDGET_DEFAULT_SETTINGS\n{\nstartingMorale = 70\nstartingPay = 5\nstartingEfficiency = 0.5\n}\n");
+        UseCommaDecimals();
         Run("scene SPACECENTER");
         Assert.Equal((70, 5, 0.5f), (Core.morale, Core.pay, Core.efficiency));
 
@@ -28,6 +29,7 @@ public class BudgetTests : GameTest
     [Fact]
     public void TwelfthLaunchDropsEfficiencyAndPricesToTheQuarterPlan()
     {
+        UseCommaDecimals();
         Run("scene FLIGHT");
         for (int i = 0; i < 11; i++) Run("launch");
         Assert.Equal((0.99f, 990f), (Core.efficiency, Cost("liquidEngine")));

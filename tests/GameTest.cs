@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using DynamicBudgetMod;
@@ -15,6 +16,7 @@ public abstract class GameTest : IDisposable
     private readonly StringWriter output = new StringWriter();
     private GameHost host = new GameHost(Path.Combine(AppContext.BaseDirectory, "GameData"));
     private string gameDataFolder;
+    private readonly CultureInfo culture = CultureInfo.CurrentCulture;
 
     protected GameTest()
     {
@@ -25,6 +27,7 @@ public abstract class GameTest : IDisposable
     public void Dispose()
     {
         host.Dispose();
+        CultureInfo.CurrentCulture = culture;
         File.Delete(KrakenSettings);
         if (gameDataFolder != null) Directory.Delete(gameDataFolder, true);
     }
@@ -35,6 +38,15 @@ public abstract class GameTest : IDisposable
         gameDataFolder = Directory.CreateTempSubdirectory().FullName;
         File.WriteAllText(Path.Combine(gameDataFolder, "test.cfg"), "PART\n{\nname = tank\ncost = 1000\n}\n" + cfg);
         host = new GameHost(gameDataFolder);
+    }
+
+    /// <summary>Runs the rest of the test as on a system that writes decimals with a comma.</summary>
+    protected static void UseCommaDecimals()
+    {
+        var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        comma.NumberFormat.NumberGroupSeparator = ".";
+        CultureInfo.CurrentCulture = comma;
     }
 
     protected void Run(params string[] lines)

@@ -18,6 +18,7 @@ public class KrakenTests : GameTest
     [Fact]
     public void ChanceBelowOneAttacksWithinTheFirstSecondAfterTheSetDelay()
     {
+        UseCommaDecimals();
         File.WriteAllText(KrakenSettings, "oneInXChance = -1\nexplosionDelaySeconds = 0.5\n");
         Run("scene FLIGHT", "wait 0.9");
         Assert.DoesNotContain(Warning, Output);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using KSP.UI.Screens;
 
@@ -81,7 +82,7 @@ namespace DynamicBudgetMod
                 {
                     if (settingsNode.HasValue("startingMorale")) morale = int.Parse(settingsNode.GetValue("startingMorale"));
                     if (settingsNode.HasValue("startingPay")) pay = int.Parse(settingsNode.GetValue("startingPay"));
-                    if (settingsNode.HasValue("startingEfficiency")) efficiency = float.Parse(settingsNode.GetValue("startingEfficiency"));
+                    if (settingsNode.HasValue("startingEfficiency")) efficiency = float.Parse(settingsNode.GetValue("startingEfficiency"), CultureInfo.InvariantCulture);
 
                     if (settingsNode.HasValue("startcfg"))
                     {
@@ -204,7 +205,7 @@ namespace DynamicBudgetMod
             // If the named plan node is missing, prices stay as they are.
             if (targetPlan == null) return;
 
-            float activeMultiplier = float.Parse(targetPlan.GetValue("multiplier"));
+            float activeMultiplier = float.Parse(targetPlan.GetValue("multiplier"), CultureInfo.InvariantCulture);
 
             foreach (AvailablePart part in PartLoader.LoadedPartsList)
             {
@@ -216,7 +217,7 @@ namespace DynamicBudgetMod
                     {
                         if (part.internalConfig.HasValue("cost"))
                         {
-                            originalCosts[part.name] = float.Parse(part.internalConfig.GetValue("cost"));
+                            originalCosts[part.name] = float.Parse(part.internalConfig.GetValue("cost"), CultureInfo.InvariantCulture);
                         }
                         else
                         {

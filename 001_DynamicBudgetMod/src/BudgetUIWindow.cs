@@ -4,9 +4,9 @@ using KSP.UI.Screens;
 namespace DynamicBudgetMod
 {
     /// <summary>
-    /// Created fresh on each space-centre entry; false means it is not kept across scenes.
+    /// Created fresh on each scene entry; false means it is not kept across scenes.
     /// </summary>
-    [KSPAddon(KSPAddon.Startup.SpaceCentre, false)]
+    [KSPAddon(KSPAddon.Startup.EveryScene, false)]
     public class BudgetUIWindow : MonoBehaviour
     {
         private ApplicationLauncherButton appIcon;

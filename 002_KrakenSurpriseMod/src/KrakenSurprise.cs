@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Collections;
@@ -53,15 +54,15 @@ namespace KrakenSurpriseMod
                 {
                     if (loadedNode.HasValue("isKrakenHungry"))
                     {
-                        bool.TryParse(loadedNode.GetValue("isKrakenHungry"), out isKrakenHungry);
+                        if (bool.TryParse(loadedNode.GetValue("isKrakenHungry"), out bool hungry)) isKrakenHungry = hungry;
                     }
                     if (loadedNode.HasValue("explosionDelaySeconds"))
                     {
-                        float.TryParse(loadedNode.GetValue("explosionDelaySeconds"), out explosionDelaySeconds);
+                        if (float.TryParse(loadedNode.GetValue("explosionDelaySeconds"), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float delay)) explosionDelaySeconds = delay;
                     }
                     if (loadedNode.HasValue("oneInXChance"))
                     {
-                        int.TryParse(loadedNode.GetValue("oneInXChance"), out oneInXChance);
+                        if (int.TryParse(loadedNode.GetValue("oneInXChance"), out int chance)) oneInXChance = chance;
                         // Values below 1 would leave Random.Range with an empty range, so they are
                         // raised to 1, which means a hit every second.
                         if (oneInXChance < 1) 

@@ -18,7 +18,7 @@ public class KSPField : Attribute { public bool isPersistant; }
 
 public class KSPAddon : Attribute
 {
-    public enum Startup { SpaceCentre = (int)GameScenes.SPACECENTER, Flight = (int)GameScenes.FLIGHT }
+    public enum Startup { EveryScene = -1, SpaceCentre = (int)GameScenes.SPACECENTER, Flight = (int)GameScenes.FLIGHT }
     public readonly Startup startup;
     public KSPAddon(Startup startup, bool once) { this.startup = startup; }
 }
