@@ -77,7 +77,9 @@ namespace Example
             {
                 KSPAddon addon = type.GetCustomAttribute<KSPAddon>();
                 KSPScenario scenario = type.GetCustomAttribute<KSPScenario>();
-                if ((addon == null || (addon.startup != KSPAddon.Startup.EveryScene && (int)addon.startup != (int)scene)) && (scenario == null || !scenario.tgtScenes.Contains(scene))) continue;
+                bool addonHere = addon != null && (addon.startup == KSPAddon.Startup.EveryScene || (int)addon.startup == (int)scene);
+                bool scenarioHere = scenario != null && scenario.tgtScenes.Contains(scene);
+                if (!addonHere && !scenarioHere) continue;
 
                 var behaviour = (MonoBehaviour)Activator.CreateInstance(type);
                 if (behaviour is ScenarioModule module)

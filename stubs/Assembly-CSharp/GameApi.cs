@@ -50,19 +50,8 @@ public class ConfigNode
     {
         var text = new StringBuilder();
         foreach (string line in header.Split('\n')) text.AppendLine("// " + line);
-        Write(text, "");
+        foreach (var v in values) text.AppendLine(v.Key + " = " + v.Value);
         File.WriteAllText(path, text.ToString());
-    }
-
-    private void Write(StringBuilder text, string indent)
-    {
-        foreach (var v in values) text.AppendLine(indent + v.Key + " = " + v.Value);
-        foreach (ConfigNode node in nodes)
-        {
-            text.AppendLine(indent + node.name).AppendLine(indent + "{");
-            node.Write(text, indent + "\t");
-            text.AppendLine(indent + "}");
-        }
     }
 
     public static ConfigNode Load(string path)
