@@ -108,23 +108,17 @@ namespace KrakenSurpriseMod
         /// </summary>
         private void CheckRandomChance()
         {
-            // Cast inputs to a 64-bit long internally. 
-            // This allows sums up to 2,147,483,648 and clamps the exclusive maximum 
-            // to 2147483647 so it still fits in an int.
-            long safeOneInXChance = oneInXChance;
-            const long ABSOLUTE_MAX_OUTPUT = 2147483647L;
-
-            long maxSumInclusive = safeOneInXChance + 1;
+            // Summed as a 64-bit long so oneInXChance + 1 cannot overflow, then clamped so the
+            // exclusive maximum still fits in an int.
+            long exclusiveMax = (long)oneInXChance + 1;
             
-            if (maxSumInclusive > ABSOLUTE_MAX_OUTPUT)
+            if (exclusiveMax > int.MaxValue)
             {
-                maxSumInclusive = ABSOLUTE_MAX_OUTPUT;
+                exclusiveMax = int.MaxValue;
             }
 
             // Unity's Random.Range(int min, int max) expects an exclusive max. 
-            // Casting our clamped long back to an int safely targets the boundary.
-            int exclusiveMaxBoundary = (int)maxSumInclusive;
-            int randomEvaluation = UnityEngine.Random.Range(1, exclusiveMaxBoundary);
+            int randomEvaluation = UnityEngine.Random.Range(1, (int)exclusiveMax);
             
             if (randomEvaluation == 1)
             {
@@ -140,8 +134,7 @@ namespace KrakenSurpriseMod
             isExploding = true;
             // Captured now so the delayed explosion hits this craft even if the active vessel
             // changes during the delay.
-            Vessel targetedVessel = FlightGlobals.ActiveVessel;
-            StartCoroutine(DelayTheKraken(targetedVessel));
+            StartCoroutine(DelayTheKraken(FlightGlobals.ActiveVessel));
         }
 
         private IEnumerator DelayTheKraken(Vessel ship)
