@@ -192,8 +192,8 @@ namespace DynamicBudgetMod
             }
 
             ConfigNode targetPlan = null;
-            ConfigNode[] registryLookups = GameDatabase.Instance.GetConfigNodes("CHEAP_CONFIG_PLAN");
-            foreach (ConfigNode node in registryLookups)
+            ConfigNode[] planNodes = GameDatabase.Instance.GetConfigNodes("CHEAP_CONFIG_PLAN");
+            foreach (ConfigNode node in planNodes)
             {
                 if (node.GetValue("name") == targetPlanName)
                 {
@@ -233,10 +233,10 @@ namespace DynamicBudgetMod
 
                     if (part.partPrefab != null)
                     {
-                        Part prefabCode = part.partPrefab.GetComponent<Part>();
-                        if (prefabCode != null && prefabCode.partInfo != null)
+                        Part prefabPart = part.partPrefab.GetComponent<Part>();
+                        if (prefabPart != null && prefabPart.partInfo != null)
                         {
-                            prefabCode.partInfo.cost = calculatedCost;
+                            prefabPart.partInfo.cost = calculatedCost;
                         }
                     }
                 }
@@ -250,12 +250,12 @@ namespace DynamicBudgetMod
         {
             // Example: a markup strike lasts 3 × 21600 = 64800 seconds of game time and a lockdown
             // 7 × 21600 = 151200.
-            double secondsPerKerbolYear = 21600.0;
-            double yearMultiplier = 3.0;
+            double secondsPerGameDay = 21600.0;
+            double strikeDays = 3.0;
 
             if (fullLockdown)
             {
-                yearMultiplier = 7.0;
+                strikeDays = 7.0;
                 isLockdownStrikeActive = true;
             }
             else
@@ -263,7 +263,7 @@ namespace DynamicBudgetMod
                 isMarkupStrikeActive = true;
             }
 
-            strikeEndTime = Planetarium.GetUniversalTime() + (yearMultiplier * secondsPerKerbolYear);
+            strikeEndTime = Planetarium.GetUniversalTime() + (strikeDays * secondsPerGameDay);
             // Prices are reapplied immediately, so a markup strike takes effect now.
             ApplyDynamicRAMPatch();
 

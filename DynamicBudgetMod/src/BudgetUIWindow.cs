@@ -30,14 +30,14 @@ namespace DynamicBudgetMod
         {
             if (appIcon == null)
             {
-                Texture2D stockIconTexture = GameDatabase.Instance.GetTexture("WELDERAPack/Plugins/Kerballabor/labor_icon", false);
+                Texture2D iconTexture = GameDatabase.Instance.GetTexture("WELDERAPack/Plugins/Kerballabor/labor_icon", false);
 
                 // Both the on and off toolbar callbacks toggle, so the button and panel visibility
                 // stay in step.
                 appIcon = ApplicationLauncher.Instance.AddModApplication(
                     () => ToggleUI(), () => ToggleUI(), null, null, null, null,
                     ApplicationLauncher.AppScenes.SPACECENTER | ApplicationLauncher.AppScenes.VAB | ApplicationLauncher.AppScenes.SPH,
-                    stockIconTexture
+                    iconTexture
                 );
             }
         }
